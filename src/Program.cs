@@ -88,11 +88,11 @@ namespace AutomationMachine.AppStore
                         // If the RunOnce key cannot be opened, runOnceKey is null and this throws;
                         // the catch below then starts the store normally, so a missing or
                         // unreadable key never blocks startup.
-                        if (runOnceKey.GetValue("Login AM App Store") != null)
+                        if (runOnceKey.GetValue("Automation Machine App Store") != null)
                         {
                             // Get Startup Package ids
                             var packageIds = new List<Guid>();
-                            var argStr = runOnceKey.GetValue("Login AM App Store").ToString();
+                            var argStr = runOnceKey.GetValue("Automation Machine App Store").ToString();
                             var args = argStr.Split(new[] { ' ' });
                             // The value is assumed to be a command line whose last space-separated
                             // token is the comma-separated id list, optionally quoted. Any

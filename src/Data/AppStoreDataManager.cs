@@ -263,11 +263,12 @@ namespace AutomationMachine.AppStore.Data
                 }
 
                 // Cancellation is only checked between packages, so the current package always
-                // runs to the end.
+                // runs to the end and the packages after it are skipped.
                 if (cancellationTokenSource.IsCancellationRequested)
                 {
                     RemoveApplicationFromStartupRegistry();
                     cancellationTokenSource.Cancel();
+                    break;
                 }
             }
 

@@ -1,0 +1,14 @@
+// Stand-in for AutomationMachine.PowerShellHost.AMPSHost (the maker's PowerShell host), the host
+// of AM's runspaces.
+namespace AutomationMachine.PowerShellHost
+{
+    using System.Management.Automation.Host;
+
+    public class AMPSHost : PSHost
+    {
+        public override string Name
+        {
+            get { return "AMPSHost"; }
+        }
+    }
+}

@@ -1,0 +1,123 @@
+// Stand-in for Telerik UI for WinForms (Telerik.WinControls.Data): sort, group and filter descriptors.
+using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+
+namespace Telerik.WinControls.Data
+{
+    public enum FilterOperator
+    {
+        Contains
+    }
+
+    public enum FilterLogicalOperator
+    {
+        And,
+        Or
+    }
+
+    public class SortDescriptor
+    {
+        public SortDescriptor(string propertyName, ListSortDirection direction)
+        {
+            PropertyName = propertyName;
+            Direction = direction;
+        }
+
+        public string PropertyName { get; }
+
+        public ListSortDirection Direction { get; }
+    }
+
+    /// <summary>
+    /// Groups rows by the values of the first property named; the others are not used.
+    /// </summary>
+    public class GroupDescriptor
+    {
+        public GroupDescriptor(params SortDescriptor[] groupNames)
+        {
+            GroupNames = new ReadOnlyCollection<SortDescriptor>(groupNames ?? new SortDescriptor[0]);
+        }
+
+        public ReadOnlyCollection<SortDescriptor> GroupNames { get; }
+    }
+
+    public class FilterDescriptor
+    {
+        public FilterDescriptor(string propertyName, FilterOperator filterOperator, object value)
+        {
+            PropertyName = propertyName;
+            Operator = filterOperator;
+            Value = value;
+        }
+
+        public string PropertyName { get; }
+
+        public FilterOperator Operator { get; }
+
+        public object Value { get; }
+
+        /// <summary>
+        /// Contains: the text of the property value holds the text of Value, ignoring case.
+        /// </summary>
+        internal bool Matches(object dataItem)
+        {
+            var text = Convert.ToString(BindingHelper.GetValue(dataItem, PropertyName)) ?? "";
+            return text.IndexOf(Convert.ToString(Value) ?? "", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+    }
+
+    public class GroupDescriptorCollection : ObservableCollection<GroupDescriptor>
+    {
+    }
+
+    public class FilterDescriptorCollection : ObservableCollection<FilterDescriptor>
+    {
+        private FilterLogicalOperator _logicalOperator;
+
+        public FilterLogicalOperator LogicalOperator
+        {
+            get { return _logicalOperator; }
+            set
+            {
+                _logicalOperator = value;
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
+        }
+
+        public void Add(string propertyName, FilterOperator filterOperator, object value)
+        {
+            Add(new FilterDescriptor(propertyName, filterOperator, value));
+        }
+
+        /// <summary>
+        /// True when the descriptors, joined by LogicalOperator, let the object pass; no descriptors
+        /// let everything pass.
+        /// </summary>
+        internal bool Matches(object dataItem)
+        {
+            if (Count == 0)
+            {
+                return true;
+            }
+
+            return LogicalOperator == FilterLogicalOperator.And
+                ? this.All(descriptor => descriptor.Matches(dataItem))
+                : this.Any(descriptor => descriptor.Matches(dataItem));
+        }
+    }
+
+    internal static class BindingHelper
+    {
+        /// <summary>
+        /// The value of the object's public property of that name, or null when there is none.
+        /// </summary>
+        internal static object GetValue(object dataItem, string propertyName)
+        {
+            var property = dataItem == null || propertyName == null ? null : dataItem.GetType().GetProperty(propertyName);
+            return property == null || property.GetIndexParameters().Length > 0 ? null : property.GetValue(dataItem, null);
+        }
+    }
+}
