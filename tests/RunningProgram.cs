@@ -108,7 +108,7 @@ namespace AutomationMachine.AppStore.Tests
 
         internal RunningProgram(params string[] arguments)
         {
-            _run = UiThread.Start(() => Main.Invoke(null, new object[] { arguments }));
+            _run = Start(arguments);
             try
             {
                 WaitUntil(() => (_form = UiThread.Invoke(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault())) != null, "the main window");
@@ -118,9 +118,34 @@ namespace AutomationMachine.AppStore.Tests
             }
             catch (Exception)
             {
-                CloseAll();
+                CloseAll(_run);
                 throw;
             }
+        }
+
+        /// <summary>
+        /// Starts Program.Main on the UI thread; the task ends when Main returns.
+        /// </summary>
+        internal static Task<object> Start(params string[] arguments)
+        {
+            return UiThread.Start(() => Main.Invoke(null, new object[] { arguments }));
+        }
+
+        /// <summary>
+        /// Waits for the message box that the program shows, answers it, and returns its buttons and
+        /// text ("[Yes No] text"). It waits off the UI thread, which runs the box.
+        /// </summary>
+        internal static string AnswerBox(DialogResult answer)
+        {
+            Form box = null;
+            WaitUntil(() => (box = UiThread.Invoke(() => Application.OpenForms.Cast<Form>().FirstOrDefault(IsBox))) != null, "a message box");
+            return UiThread.Invoke(() =>
+            {
+                string shown = "[" + string.Join(" ", box.Controls.OfType<Button>().Select(button => button.Text)) + "] " + Field<string>(box, "msgbox_text");
+                box.DialogResult = answer;
+                box.Close();
+                return shown;
+            });
         }
 
         internal static T Field<T>(object owner, string name)
@@ -172,15 +197,37 @@ namespace AutomationMachine.AppStore.Tests
             WaitUntil(() => Read(condition), what);
         }
 
+        internal void StopPoll()
+        {
+            Do(form => Field<System.Windows.Forms.Timer>(form, "timerRefresh").Stop());
+        }
+
+        /// <summary>
+        /// Closes the window as the user does; a box that this opens is left to AnswerBox.
+        /// </summary>
+        internal void CloseWindow()
+        {
+            _form.BeginInvoke((Action)_form.Close);
+        }
+
+        internal bool Ended(int seconds)
+        {
+            return _run.Wait(TimeSpan.FromSeconds(seconds));
+        }
+
         public void Dispose()
         {
-            // No status poll may be under way while the form closes.
-            Do(form => Field<System.Windows.Forms.Timer>(form, "timerRefresh").Stop());
-            Thread.Sleep(500);
-            Do(form => form.Close());
-            if (!_run.Wait(TimeSpan.FromSeconds(30)))
+            if (!_run.IsCompleted)
             {
-                CloseAll();
+                // No status poll may be under way while the form closes.
+                StopPoll();
+                Thread.Sleep(500);
+                CloseWindow();
+            }
+
+            if (!Ended(30))
+            {
+                CloseAll(_run);
                 throw new TimeoutException("The program did not end.");
             }
 
@@ -203,14 +250,28 @@ namespace AutomationMachine.AppStore.Tests
         }
 
         /// <summary>
-        /// After a failure: closes every window, message boxes included, so the next test can run.
+        /// After a failure: closes every window, message boxes included (answered Yes), so the next test can run.
         /// </summary>
-        private void CloseAll()
+        internal static void CloseAll(IAsyncResult run)
         {
-            for (int i = 0; i < 3 && !((IAsyncResult)_run).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5)); i++)
+            for (int i = 0; i < 3 && !run.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5)); i++)
             {
-                UiThread.Invoke(() => Application.OpenForms.Cast<Form>().Where(form => !form.InvokeRequired).ToList()).ForEach(form => form.BeginInvoke((Action)form.Close));
+                UiThread.Invoke(() => Application.OpenForms.Cast<Form>().Where(form => !form.InvokeRequired).ToList()).ForEach(form => form.BeginInvoke((Action)(() =>
+                {
+                    if (IsBox(form))
+                    {
+                        form.DialogResult = DialogResult.Yes;
+                    }
+
+                    form.Close();
+                })));
             }
+        }
+
+        // An answered box may still be listed for a moment; it has its DialogResult.
+        private static bool IsBox(Form form)
+        {
+            return form.GetType().Name == "MessageBoxForm" && !form.InvokeRequired && form.DialogResult == DialogResult.None;
         }
     }
 }
