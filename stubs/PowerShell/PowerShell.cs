@@ -19,7 +19,7 @@ namespace System.Management.Automation
         /// </summary>
         public Runspace Runspace { get; set; }
 
-        public PSCommand Commands { get; set; } = new PSCommand();
+        public PSCommand Commands { get; set; }
 
         public PSDataStreams Streams { get; } = new PSDataStreams();
 
@@ -69,7 +69,7 @@ namespace System.Management.Automation
 
         public PSCommand AddScript(string script)
         {
-            Scripts.Add(new Script { Text = script ?? string.Empty });
+            Scripts.Add(new Script { Text = script });
             return this;
         }
 
@@ -128,23 +128,13 @@ namespace System.Management.Automation
     }
 
     /// <summary>
-    /// A PowerShell module's stand-in: any class of this assembly deriving from this one.
+    /// A PowerShell module's stand-in, which the runspace imports by the module's name.
     /// </summary>
     internal abstract class ModuleStandIn
     {
-        public abstract string Name { get; }
-
         /// <summary>
         /// Runs the script; false when the module has no such command. Throws when it fails.
         /// </summary>
         public abstract bool TryInvoke(string script, IDictionary<string, object> parameters, out IEnumerable<object> output);
-
-        internal static ModuleStandIn Find(string name)
-        {
-            return typeof(ModuleStandIn).Assembly.GetTypes()
-                .Where(t => t.IsSubclassOf(typeof(ModuleStandIn)) && !t.IsAbstract)
-                .Select(t => (ModuleStandIn)Activator.CreateInstance(t, true))
-                .FirstOrDefault(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase));
-        }
     }
 }

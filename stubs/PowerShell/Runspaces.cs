@@ -5,6 +5,7 @@ namespace System.Management.Automation.Runspaces
     using System.Collections.Generic;
     using System.Linq;
     using System.Management.Automation.Host;
+    using AutomationMachine.Client;
 
     public class Runspace
     {
@@ -12,17 +13,20 @@ namespace System.Management.Automation.Runspaces
 
         internal Runspace(InitialSessionState sessionState)
         {
-            _sessionState = sessionState ?? InitialSessionState.CreateDefault();
+            _sessionState = sessionState;
         }
 
         /// <summary>
-        /// The stand-ins of the imported modules that have one, in import order.
+        /// The stand-ins of the imported modules: AMClient's, when it is imported.
         /// </summary>
         internal List<ModuleStandIn> Modules { get; } = new List<ModuleStandIn>();
 
         public void Open()
         {
-            Modules.AddRange(_sessionState.Modules.Select(ModuleStandIn.Find).Where(m => m != null));
+            if (_sessionState.Modules.Contains("AMClient", StringComparer.OrdinalIgnoreCase))
+            {
+                Modules.Add(new AMClientModule());
+            }
         }
     }
 
@@ -60,6 +64,5 @@ namespace System.Management.Automation.Host
 {
     public abstract class PSHost
     {
-        public abstract string Name { get; }
     }
 }

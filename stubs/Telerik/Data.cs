@@ -1,7 +1,6 @@
 // Stand-in for Telerik UI for WinForms (Telerik.WinControls.Data): sort, group and filter descriptors.
 using System;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 
@@ -14,7 +13,6 @@ namespace Telerik.WinControls.Data
 
     public enum FilterLogicalOperator
     {
-        And,
         Or
     }
 
@@ -75,17 +73,7 @@ namespace Telerik.WinControls.Data
 
     public class FilterDescriptorCollection : ObservableCollection<FilterDescriptor>
     {
-        private FilterLogicalOperator _logicalOperator;
-
-        public FilterLogicalOperator LogicalOperator
-        {
-            get { return _logicalOperator; }
-            set
-            {
-                _logicalOperator = value;
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-            }
-        }
+        public FilterLogicalOperator LogicalOperator { get; set; }
 
         public void Add(string propertyName, FilterOperator filterOperator, object value)
         {
@@ -93,19 +81,11 @@ namespace Telerik.WinControls.Data
         }
 
         /// <summary>
-        /// True when the descriptors, joined by LogicalOperator, let the object pass; no descriptors
-        /// let everything pass.
+        /// True when any descriptor lets the object pass (Or); no descriptors let everything pass.
         /// </summary>
         internal bool Matches(object dataItem)
         {
-            if (Count == 0)
-            {
-                return true;
-            }
-
-            return LogicalOperator == FilterLogicalOperator.And
-                ? this.All(descriptor => descriptor.Matches(dataItem))
-                : this.Any(descriptor => descriptor.Matches(dataItem));
+            return Count == 0 || this.Any(descriptor => descriptor.Matches(dataItem));
         }
     }
 

@@ -89,8 +89,6 @@ namespace Telerik.WinControls.UI
     {
         private bool _visible = true;
         private float _width = 100;
-        private float _minWidth;
-        private float _maxWidth;
 
         internal ListViewDetailColumn(string name)
         {
@@ -109,38 +107,19 @@ namespace Telerik.WinControls.UI
             }
         }
 
-        /// <summary>
-        /// Kept between MinWidth and MaxWidth (a MaxWidth of 0 is no limit).
-        /// </summary>
         public float Width
         {
             get { return _width; }
             set
             {
-                _width = Math.Max(_minWidth, _maxWidth > 0 ? Math.Min(value, _maxWidth) : value);
+                _width = value;
                 Owner?.RefreshView();
             }
         }
 
-        public float MinWidth
-        {
-            get { return _minWidth; }
-            set
-            {
-                _minWidth = value;
-                Width = _width;
-            }
-        }
+        public float MinWidth { get; set; }
 
-        public float MaxWidth
-        {
-            get { return _maxWidth; }
-            set
-            {
-                _maxWidth = value;
-                Width = _width;
-            }
-        }
+        public float MaxWidth { get; set; }
 
         internal RadListView Owner { get; set; }
     }

@@ -13,11 +13,6 @@ namespace AutomationMachine.Client
 
     internal class AMClientModule : ModuleStandIn
     {
-        public override string Name
-        {
-            get { return "AMClient"; }
-        }
-
         public override bool TryInvoke(string script, IDictionary<string, object> parameters, out IEnumerable<object> output)
         {
             output = null;

@@ -11,7 +11,7 @@ namespace AutomationMachine.Data
         /// </summary>
         public static string BreakLongString(string text, int max)
         {
-            if (string.IsNullOrEmpty(text) || max <= 0)
+            if (string.IsNullOrEmpty(text))
             {
                 return text;
             }

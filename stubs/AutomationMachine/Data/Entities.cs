@@ -73,8 +73,6 @@ namespace AutomationMachine.Data
 
     public class UserTargetedLayer
     {
-        public Guid Id { get; internal set; }
-
         public string Name { get; internal set; }
 
         public string SecurityGroup { get; internal set; }

@@ -61,7 +61,6 @@ namespace AutomationMachine.Data
             {
                 var layer = new UserTargetedLayer
                 {
-                    Id = IdOf(element, "Id"),
                     Name = Text(element, "Name"),
                     SecurityGroup = Text(element, "SecurityGroup"),
                     AutoAddPrefix = Text(element, "AutoAddPrefix").Equals("true", StringComparison.OrdinalIgnoreCase),

@@ -6,9 +6,5 @@ namespace AutomationMachine.PowerShellHost
 
     public class AMPSHost : PSHost
     {
-        public override string Name
-        {
-            get { return "AMPSHost"; }
-        }
     }
 }
