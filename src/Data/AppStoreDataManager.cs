@@ -155,7 +155,7 @@ namespace AutomationMachine.AppStore.Data
                     }
 
                     // One client per package; it is opened lazily inside the plugin loop if the
-                    // async reset call has not opened it.
+                    // async reset call has not opened it, and closed once the plugins are done.
                     WcfServiceClient serviceClient = new WcfServiceClient();
 
                     package.Status = UIPackageStatus.Installing;
@@ -220,6 +220,8 @@ namespace AutomationMachine.AppStore.Data
                         }
                     }
 
+                    serviceClient.Close();
+
                     if (isRebootNeeded)
                     {
                         break;
@@ -227,7 +229,8 @@ namespace AutomationMachine.AppStore.Data
 
                     updateStatus(packageId);
 
-                    if (executeLogonEvents)
+                    // A failed package gets no logon events; the next package still installs.
+                    if (executeLogonEvents && package.Status != UIPackageStatus.Error)
                     {
                         // Runs the logon events in user context so the package's logon-time steps
                         // apply without logging off.
@@ -238,23 +241,20 @@ namespace AutomationMachine.AppStore.Data
                             "Invoke-AMEvent -Name 'LogonAsync'"
                             );
 
-                        Process process = Process.Start(new ProcessStartInfo
+                        using (Process process = Process.Start(new ProcessStartInfo
                         {
                             Arguments = arguments,
                             CreateNoWindow = true,
                             UseShellExecute = false,
                             FileName = Environment.ExpandEnvironmentVariables(@"%windir%\system32\windowspowershell\v1.0\powershell.exe")
-                        });
-                        if (process != null)
+                        }))
                         {
-                            // Waits so the status read below sees what the logon events wrote to
-                            // tracking.
-                            process.WaitForExit();
-                        }
-
-                        if (package.Status == UIPackageStatus.Error)
-                        {
-                            break;
+                            if (process != null)
+                            {
+                                // Waits so the status read below sees what the logon events wrote
+                                // to tracking.
+                                process.WaitForExit();
+                            }
                         }
 
                         package.Status = GetPackageStatus(packageId);
@@ -406,35 +406,37 @@ namespace AutomationMachine.AppStore.Data
                     {
                         if (subKeyNames.Contains(eventId.ToString()))
                         {
-                            RegistryKey subKey = baseKey.OpenSubKey(eventId.ToString());
-                            if (subKey != null)
+                            using (RegistryKey subKey = baseKey.OpenSubKey(eventId.ToString()))
                             {
-                                if (!string.IsNullOrEmpty((string)subKey.GetValue(RegistryValueServiceError)))
+                                if (subKey != null)
                                 {
-                                    packageStatus = UIPackageStatus.Error;
-                                    break;
-                                }
+                                    if (!string.IsNullOrEmpty((string)subKey.GetValue(RegistryValueServiceError)))
+                                    {
+                                        packageStatus = UIPackageStatus.Error;
+                                        break;
+                                    }
 
-                                string status = (string)subKey.GetValue("Status");
-                                if (string.Equals("Completed", status, StringComparison.OrdinalIgnoreCase))
-                                {
-                                    eventPluginsDoneCount++;
-                                    continue;
-                                }
-                                if (string.Equals("Disabled", status, StringComparison.OrdinalIgnoreCase))
-                                {
-                                    eventPluginsDoneCount++;
-                                    continue;
-                                }
-                                if (string.Equals("Failed", status, StringComparison.OrdinalIgnoreCase))
-                                {
-                                    packageStatus = UIPackageStatus.Error;
-                                    break;
-                                }
-                                if (string.Equals("Processing", status, StringComparison.OrdinalIgnoreCase))
-                                {
-                                    packageStatus = UIPackageStatus.Installing;
-                                    break;
+                                    string status = (string)subKey.GetValue("Status");
+                                    if (string.Equals("Completed", status, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        eventPluginsDoneCount++;
+                                        continue;
+                                    }
+                                    if (string.Equals("Disabled", status, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        eventPluginsDoneCount++;
+                                        continue;
+                                    }
+                                    if (string.Equals("Failed", status, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        packageStatus = UIPackageStatus.Error;
+                                        break;
+                                    }
+                                    if (string.Equals("Processing", status, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        packageStatus = UIPackageStatus.Installing;
+                                        break;
+                                    }
                                 }
                             }
                         }
@@ -536,11 +538,13 @@ else {
         {
             try
             {
-                WcfServiceClient serviceClient = new WcfServiceClient();
-                string resultMessage = serviceClient.TestFunction("AppStoreDataManagerTest");
-                // The service answers by echoing the message with a fixed prefix; any other reply
-                // counts as no connection.
-                return string.Equals(resultMessage, @"your message is AppStoreDataManagerTest");
+                using (WcfServiceClient serviceClient = new WcfServiceClient())
+                {
+                    string resultMessage = serviceClient.TestFunction("AppStoreDataManagerTest");
+                    // The service answers by echoing the message with a fixed prefix; any other
+                    // reply counts as no connection.
+                    return string.Equals(resultMessage, @"your message is AppStoreDataManagerTest");
+                }
             }
             catch (Exception)
             {
@@ -555,8 +559,10 @@ else {
         {
             try
             {
-                WcfServiceClient serviceClient = new WcfServiceClient();
-                return serviceClient.UpdateAmCache();
+                using (WcfServiceClient serviceClient = new WcfServiceClient())
+                {
+                    return serviceClient.UpdateAmCache();
+                }
             }
             catch (Exception)
             {
