@@ -322,6 +322,7 @@ namespace AutomationMachine.AppStore
                 listViewPackages.Columns["Status"].MinWidth = 50;
                 listViewPackages.Columns["Status"].MaxWidth = 50;
                 var group = new GroupDescriptor(new[] { new SortDescriptor("UserTargetedLayerName", ListSortDirection.Ascending) });
+                listViewPackages.GroupDescriptors.Clear();
                 listViewPackages.GroupDescriptors.Add(group);
                 listViewPackages.EndUpdate();
                 labelStatus.Text = _waitForStartupEvent ? Properties.Resources.MainForm_WaitingForStartupEvent : "";
@@ -347,14 +348,17 @@ namespace AutomationMachine.AppStore
 
                 labelStatus.Text = Properties.Resources.MainForm_TestingServiceConnection;
                 // The service check runs off the UI thread. A failed check disables the form and
-                // exits the application after the error message.
+                // exits the application after the error message, without the install-mode close
+                // confirmation.
                 _isServiceRunning = await Task.Run(() => _manager.TestConnection());
                 if (!_isServiceRunning)
                 {
                     Enabled = false;
                     labelStatus.Text = "";
                     ShowErrorMessage(Properties.Resources.AppStore_ServiceIsNotRunning);
+                    _installMode = false;
                     Application.Exit();
+                    return;
                 }
 
                 // The first load refreshes the cache, and on success rebuilds the manager and
@@ -498,7 +502,8 @@ namespace AutomationMachine.AppStore
 
                 // Cleanup UI. Sometime stop waiting doesn't work.
                 waitingBar.StopWaiting();
-                waitingBar.Visible = false;
+                panelWaitingBar.Visible = false;
+                labelStatus.Visible = true;
 
                 if (!isRebootNeeded)
                 {
@@ -583,7 +588,7 @@ namespace AutomationMachine.AppStore
         }
 
         /// <summary>
-        /// Runs on a worker thread through the timer. Statuses marked RebootNeeded are kept and not
+        /// Runs on the UI thread through the timer. Statuses marked RebootNeeded are kept and not
         /// polled again.
         /// </summary>
         private void UpdateStatuses()
@@ -603,12 +608,16 @@ namespace AutomationMachine.AppStore
         }
 
         /// <summary>
-        /// Every 5 seconds statuses are refreshed. In install mode with a pending reboot, it also
-        /// checks whether the reboot has happened and then starts the deferred install.
+        /// Every 5 seconds statuses are refreshed, except in install mode, where Install owns them.
+        /// In install mode with a pending reboot, it also checks whether the reboot has happened
+        /// and then starts the deferred install.
         /// </summary>
         private async void TimerRefreshOnTick(object sender, EventArgs eventArgs)
         {
-            await Task.Run(() => UpdateStatuses());
+            if (!_installMode)
+            {
+                UpdateStatuses();
+            }
             if (_waitForStartupEvent && _packageIds != null)
             {
                 if (!await Task.Run(() => _manager.IsRebootNeeded()))

@@ -40,7 +40,8 @@ namespace AutomationMachine.AppStore.Tests
                 Assert.Equal("Packs and unpacks archives.", packages[3].Description);
                 Assert.Equal(new[] { "None", "Error" }, packages.Take(2).Select(package => package.Status.ToString()));
                 Assert.Equal("Access denied", packages[1].ErrorMessage);
-                Assert.Contains("UserTargetedLayerName", program.Read(form => PackageList(form).GroupDescriptors.Select(group => group.GroupNames[0].PropertyName).ToList()));
+                // One grouping by layer, also after the reload that follows the cache update.
+                Assert.Equal(new[] { "UserTargetedLayerName" }, program.Read(form => PackageList(form).GroupDescriptors.Select(group => group.GroupNames[0].PropertyName).ToList()));
             }
         }
 

@@ -1,7 +1,10 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using AutomationMachine.AppStore.Data;
 using AutomationMachine.UI.Common;
+using Telerik.WinControls.Enumerations;
 using Xunit;
 using static AutomationMachine.AppStore.Tests.RunningProgram;
 
@@ -34,6 +37,28 @@ namespace AutomationMachine.AppStore.Tests
             finally
             {
                 CloseAll(run);
+            }
+        }
+
+        [Fact]
+        public void StartQueuesThePackagesAndAfterTheHostsErrorGivesBackTheLabelAndThePoll()
+        {
+            using (var program = new RunningProgram())
+            {
+                Func<MainForm, UIPackageStatus> calculator = form => ((UIPackage)Item(form, Sample.Calculator).DataBoundItem).Status;
+                program.Do(form =>
+                {
+                    Item(form, Sample.Calculator).CheckState = ToggleState.On;
+                    Field<Button>(form, "buttonStart").PerformClick();
+                });
+                // Install stops at the user's security identifier (Mono); while its box is open the
+                // install is not over, and a status poll must leave the queued package alone.
+                Thread.Sleep(7000);
+                UIPackageStatus whileTheBoxIsOpen = program.Read(calculator);
+                Assert.StartsWith("[OK] The method or operation is not implemented.", AnswerBox(DialogResult.OK));
+                Assert.Equal(UIPackageStatus.Queued, whileTheBoxIsOpen);
+                program.WaitFor(form => calculator(form) == UIPackageStatus.None, "the poll to show the tracked status again");
+                Assert.True(program.Read(form => Field<Label>(form, "labelStatus").Visible), "The status label stayed hidden.");
             }
         }
 
