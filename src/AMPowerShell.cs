@@ -33,9 +33,10 @@ namespace AutomationMachine.AppStore
 
         public List<PSObject> InvokeCommand(PSCommand command)
         {
-            // A new PowerShell instance per call is bound to the shared runspace. An open runspace
-            // runs one pipeline at a time, so concurrent calls can collide.
-            var powerShell = PowerShell.Create();
+            // A new PowerShell instance per call is bound to the shared runspace, and disposed
+            // after the call. An open runspace runs one pipeline at a time, so concurrent calls
+            // can collide.
+            using var powerShell = PowerShell.Create();
             powerShell.Runspace = this._runspace;
 
             powerShell.Commands = command;

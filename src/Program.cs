@@ -93,6 +93,7 @@ namespace AutomationMachine.AppStore
                             // Get Startup Package ids
                             var packageIds = new List<Guid>();
                             var argStr = runOnceKey.GetValue("Automation Machine App Store").ToString();
+                            runOnceKey.Close();
                             var args = argStr.Split(new[] { ' ' });
                             // The value is assumed to be a command line whose last space-separated
                             // token is the comma-separated id list, optionally quoted. Any
@@ -109,11 +110,12 @@ namespace AutomationMachine.AppStore
                         }
                         else
                         {
+                            runOnceKey.Close();
                             mainForm = new MainForm();
                             Application.Run(mainForm);
                         }
                     }
-                    catch (Exception) // If an error occured in the above code, we keep working as usual
+                    catch (Exception) when (mainForm == null) // If an error occured before a form was made, we keep working as usual
                     {
                         mainForm = new MainForm();
                         Application.Run(mainForm);

@@ -8,7 +8,7 @@ namespace System.Management.Automation
     using System.Management.Automation.Runspaces;
     using System.Text.RegularExpressions;
 
-    public class PowerShell
+    public class PowerShell : IDisposable
     {
         private PowerShell()
         {
@@ -60,6 +60,13 @@ namespace System.Management.Automation
             }
 
             return results;
+        }
+
+        /// <summary>
+        /// Holds nothing to release: the runspace is the caller's and stays open.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 
