@@ -87,10 +87,10 @@ namespace AutomationMachine.AppStore.Data
             }
 
             _eventMap = GetCurrentEventMap();
-            EventMap sampleASVEventMap = _dataReader.Environment.EventMap.FirstOrDefault(em => em.Id == StatefullVdiEventMapId);
+            EventMap statefulVdiEventMap = _dataReader.Environment.EventMap.FirstOrDefault(em => em.Id == StatefullVdiEventMapId);
             // Compared by reference, so _eventMap must be the same instance the reader holds, not
             // only a map with an equal id.
-            if (_eventMap == null || !ReferenceEquals(_eventMap, sampleASVEventMap))
+            if (_eventMap == null || !ReferenceEquals(_eventMap, statefulVdiEventMap))
             {
                 throw new Exception(string.Format(Resources.MainForm_AppStoreIsNotSupported, _eventMap != null ? _eventMap.Name : "null"));
             }
@@ -284,11 +284,11 @@ namespace AutomationMachine.AppStore.Data
 
         private void AddApplicationToStartupRegistry()
         {
-            using (RegistryKey runOnceKey = Registry.CurrentUser.OpenSubKey(RegistryKeyWindowsCurrentVersion, true))
+            using (RegistryKey currentVersionKey = Registry.CurrentUser.OpenSubKey(RegistryKeyWindowsCurrentVersion, true))
             {
-                if (runOnceKey != null)
+                if (currentVersionKey != null)
                 {
-                    RegistryKey subKey = runOnceKey.OpenSubKey(RegistryKeyRunOnceSubkey, true) ?? runOnceKey.CreateSubKey(RegistryKeyRunOnceSubkey);
+                    RegistryKey subKey = currentVersionKey.OpenSubKey(RegistryKeyRunOnceSubkey, true) ?? currentVersionKey.CreateSubKey(RegistryKeyRunOnceSubkey);
                     if (subKey != null)
                     {
                         // Package ids joined by commas with no trailing comma, for example
@@ -402,11 +402,11 @@ namespace AutomationMachine.AppStore.Data
                     string[] subKeyNames = baseKey.GetSubKeyNames();
                     // A service error, Failed or Processing on any plugin decides the status at
                     // once; Completed and Disabled both count as done.
-                    foreach (Guid eventId in _userTriggeredEventPlugins)
+                    foreach (Guid pluginId in _userTriggeredEventPlugins)
                     {
-                        if (subKeyNames.Contains(eventId.ToString()))
+                        if (subKeyNames.Contains(pluginId.ToString()))
                         {
-                            using (RegistryKey subKey = baseKey.OpenSubKey(eventId.ToString()))
+                            using (RegistryKey subKey = baseKey.OpenSubKey(pluginId.ToString()))
                             {
                                 if (subKey != null)
                                 {
