@@ -406,7 +406,7 @@ namespace AutomationMachine.AppStore
                 // While the service is not known to be running, the label shows the connection
                 // test message and Start stays disabled.
                 labelStatus.Text = !_isServiceRunning
-                    ? labelStatus.Text = Properties.Resources.MainForm_TestingServiceConnection
+                    ? Properties.Resources.MainForm_TestingServiceConnection
                     : string.Format(Properties.Resources.MainForm_SelectedApplications, checkedItemsCount,
                         (checkedItemsCount == 1 ? Properties.Resources.MainForm_Application : Properties.Resources.MainForm_Applications));
                 buttonStart.Enabled = _isServiceRunning;
@@ -414,7 +414,7 @@ namespace AutomationMachine.AppStore
             else
             {
                 labelStatus.Text = !_isServiceRunning
-                    ? labelStatus.Text = Properties.Resources.MainForm_TestingServiceConnection
+                    ? Properties.Resources.MainForm_TestingServiceConnection
                     : Properties.Resources.MainForm_SelectApplications;
                 buttonStart.Enabled = false;
             }

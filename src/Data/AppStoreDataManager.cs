@@ -348,7 +348,7 @@ namespace AutomationMachine.AppStore.Data
         private EventMap GetCurrentEventMap()
         {
             EventMap environmentEventMap = null;
-            if ((_collection != null))
+            if (_collection != null)
             {
                 environmentEventMap = _dataReader.Environment.EventMap.FirstOrDefault(em => em.Id == _collection.EventMapId);
             }
@@ -634,7 +634,7 @@ else {
             string suffix = GetSuffix();
             // The group name is expanded and then wrapped in the same prefix and suffix that the
             // targeted-layer filter uses.
-            string primaryGroupName = AutomationMachine.Data.Environment.ExpandEnvironmentVariables(((string)_dataReader.Environment.GetVariable(new Guid("00000000-0000-0000-0000-000000000017"), new Guid("0008cfe0-532e-462f-99ba-4b5b16cf1754"), package).Value), false);
+            string primaryGroupName = AutomationMachine.Data.Environment.ExpandEnvironmentVariables((string)_dataReader.Environment.GetVariable(new Guid("00000000-0000-0000-0000-000000000017"), new Guid("0008cfe0-532e-462f-99ba-4b5b16cf1754"), package).Value, false);
             string primaryGroup = prefix + primaryGroupName + suffix;
             return primaryGroup;
         }
